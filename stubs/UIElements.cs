@@ -52,7 +52,6 @@ namespace UnityEngine.UIElements
         private readonly List<string> classes = new List<string>();
 
         public int childCount { get { return children.Count; } }
-        public VisualElement ElementAt(int index) { return children[index]; }
         public IEnumerable<VisualElement> Children() { return children; }
 
         public void Add(VisualElement child)
