@@ -90,9 +90,9 @@ namespace VoidCrewAutoRecycle
 
                 if (CarryableFactoryUtils.IsBlankCrate(guid))
                 {
-                    // Blank crates depend only on bit 8 of the flags, which the tab's blank-crate
-                    // toggle sets, and never on the item list.
-                    __result = (sel.Flags & 8) != 0;
+                    // Blank crates depend only on the RecycleBlank bit of the flags, which the tab's
+                    // blank-crate toggle sets, and never on the item list.
+                    __result = (sel.Flags & TierSelection.RecycleBlank) != 0;
                     return;
                 }
 
@@ -226,13 +226,13 @@ namespace VoidCrewAutoRecycle
 
             void Apply()
             {
-                // Packs the toggles into flags: rank i sets bit 1<<i, and blank crates set 8. For
-                // example, Rank 1, Rank 3 and blank crates give 1|4|8 = 13. It then passes the
-                // keys of every ticked item.
+                // Packs the toggles into flags: rank i sets bit 1<<i, and blank crates set
+                // RecycleBlank. For example, Rank 1, Rank 3 and blank crates give 1|4|8 = 13. It
+                // then passes the keys of every ticked item.
                 int flags = 0;
                 for (int i = 0; i < 3; i++)
                     if (rankToggles[i].value) flags |= 1 << i;
-                if (blankToggle.value) flags |= 8;
+                if (blankToggle.value) flags |= TierSelection.RecycleBlank;
                 sel.Request(flags, itemToggles.Where(kv => kv.Value.value).Select(kv => kv.Key));
             }
 
@@ -266,7 +266,7 @@ namespace VoidCrewAutoRecycle
             blankHeading.style.marginTop = 16;
             column.Add(blankHeading);
             blankToggle = new Toggle("Recycle blank crates");
-            blankToggle.value = (sel.Flags & 8) != 0;
+            blankToggle.value = (sel.Flags & TierSelection.RecycleBlank) != 0;
             blankToggle = StyleToggle(blankToggle);
             blankToggle.RegisterValueChangedCallback(_ => Apply());
             column.Add(blankToggle);
@@ -329,7 +329,7 @@ namespace VoidCrewAutoRecycle
             {
                 for (int i = 0; i < 3; i++)
                     rankToggles[i].SetValueWithoutNotify((sel.Flags & (1 << i)) != 0);
-                blankToggle.SetValueWithoutNotify((sel.Flags & 8) != 0);
+                blankToggle.SetValueWithoutNotify((sel.Flags & TierSelection.RecycleBlank) != 0);
                 foreach (KeyValuePair<string, Toggle> kv in itemToggles)
                     kv.Value.SetValueWithoutNotify(sel.Keys.Contains(kv.Key));
             };
