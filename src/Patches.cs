@@ -104,15 +104,15 @@ namespace VoidCrewAutoRecycle
                     lookup = box.WeaponDataRef.AssetGuid;
 
                 string key;
-                int value;
+                int rank;
                 bool ranked;
                 // Guids with no catalog entry, or whose key is not ticked, keep the false result.
-                if (!Catalog.TryGet(lookup, out key, out value, out ranked)) return;
+                if (!Catalog.TryGet(lookup, out key, out rank, out ranked)) return;
                 if (!sel.Keys.Contains(key)) return;
-                // A ranked entry with value 1 or more also needs that rank allowed by sel.Has. For
-                // example, with the key ticked and value 2, the item is recycled only if Has(2) is
-                // true. Ranked entries with value below 1 pass on the key alone.
-                if (ranked && value >= 1 && !sel.Has(value)) return;
+                // A ranked entry with rank 1 or more also needs that rank allowed by sel.Has. For
+                // example, with the key ticked and rank 2, the item is recycled only if Has(2) is
+                // true. Ranked entries with rank below 1 pass on the key alone.
+                if (ranked && rank >= 1 && !sel.Has(rank)) return;
 
                 __result = true;
             }
