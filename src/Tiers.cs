@@ -53,7 +53,7 @@ namespace VoidCrewAutoRecycle
         }
 
         [PunRPC]
-        void SetSelection(int flags, string[] keys, Photon.Pun.PhotonMessageInfo info)
+        void SetSelection(int flags, string[] keys, PhotonMessageInfo info)
         {
             Flags = flags;
             // A new set replaces the old one, so a set read earlier keeps its old contents.
@@ -80,19 +80,19 @@ namespace VoidCrewAutoRecycle
     // Category display order for the menu.
     internal static class Groups
     {
-        public static readonly System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>[] All =
+        public static readonly KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>[] All =
             new[]
             {
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusOffensive, "Animus crates: offensive"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusDefensive, "Animus crates: defensive"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusTactical, "Animus crates: tactical"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusUtility, "Animus crates: utility"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ResourceAmmunition, "Resources: ammo"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ResourceSupport, "Resources: support"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ResourceMaterials, "Resources: materials"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ModsOffensive, "Mods: offensive"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ModsRelics, "Mods: relics"),
-                new System.Collections.Generic.KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.Other, "Other items"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusOffensive, "Animus crates: offensive"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusDefensive, "Animus crates: defensive"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusTactical, "Animus crates: tactical"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.AnimusUtility, "Animus crates: utility"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ResourceAmmunition, "Resources: ammo"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ResourceSupport, "Resources: support"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ResourceMaterials, "Resources: materials"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ModsOffensive, "Mods: offensive"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.ModsRelics, "Mods: relics"),
+                new KeyValuePair<ResourceAssets.PurchasableItemSubCategory, string>(ResourceAssets.PurchasableItemSubCategory.Other, "Other items"),
             };
 
         /// <summary>
