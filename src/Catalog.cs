@@ -99,16 +99,16 @@ namespace VoidCrewAutoRecycle
             var byKey = new Dictionary<string, Entry>();
 
             var carryables = ResourceAssetContainer<CarryableContainer, CarryableObject, CarryableDef>.Instance;
-            foreach (var rule in ResourceAssetContainer<CraftingDataContainer, UnityEngine.Object, CraftableItemDef>.Instance.AssetDescriptions)
+            foreach (var craftable in ResourceAssetContainer<CraftingDataContainer, UnityEngine.Object, CraftableItemDef>.Instance.AssetDescriptions)
             {
                 // A failure on one item is logged and skipped, so the rest still get listed.
                 try
                 {
-                    var rules = rule.CraftingRules;
+                    var rules = craftable.CraftingRules;
                     // Items that yield nothing when recycled are left out.
                     if (!rules.CanBeRecycled || rules.Recycle.Amount <= 0) continue;
 
-                    var guid = rule.AssetGuid;
+                    var guid = craftable.AssetGuid;
                     if (Gameplay.Factory.CarryableFactoryUtils.IsBlankCrate(guid)) continue;
 
                     CarryableDef def = null;
